@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace braratro.Ralbelix.Client.Api.WebApiClient.Dto.PosModule
+{
+    public class DtoSetCoins
+    {
+        [JsonProperty("response")]
+        public bool Response { get; set; }
+    }
+}
