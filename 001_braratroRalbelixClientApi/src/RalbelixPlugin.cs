@@ -333,6 +333,7 @@ namespace braratro.Ralbelix.Client.Api
                         // repeated update or a step back, is not reported.
                         if (newStatus <= oldStatus)
                             return;
+                        OrderService.StatusCash[obj.Entity.DeliveryId.ToString()] = newStatus;
 
                         switch (newStatus)
                         {

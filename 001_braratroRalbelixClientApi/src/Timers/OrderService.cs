@@ -196,7 +196,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 // A POST with an empty body. The key travels only in the query string.
                 request.ContentLength = 0;
 
-                var response = request.GetResponse();
+                using var response = request.GetResponse();
                 string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 PluginContext.Log.Info("GetRalbelixOrders Response ::: " + result);
 
@@ -237,7 +237,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 stream.Write(buffer, 0, buffer.Length);
             }
 
-            var response = request.GetResponse();
+            using var response = request.GetResponse();
             string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
             PluginContext.Log.Info("Response ::: " + result);
         }
@@ -264,7 +264,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 stream.Write(buffer, 0, buffer.Length);
             }
 
-            var response = request.GetResponse();
+            using var response = request.GetResponse();
             string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
             PluginContext.Log.Info("Response ::: " + result);
         }
@@ -300,7 +300,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 stream.Write(buffer, 0, buffer.Length);
             }
 
-            var response = request.GetResponse();
+            using var response = request.GetResponse();
             string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
             PluginContext.Log.Info("SendOrderInfoToRalbelix Response ::: " + result);
         }
@@ -327,7 +327,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 stream.Write(buffer, 0, buffer.Length);
             }
 
-            var response = request.GetResponse();
+            using var response = request.GetResponse();
             string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
             PluginContext.Log.Info("Response ::: " + result);
         }
@@ -352,7 +352,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 stream.Write(buffer, 0, buffer.Length);
             }
 
-            var response = request.GetResponse();
+            using var response = request.GetResponse();
             string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
             PluginContext.Log.Info("Response ::: " + result);
         }

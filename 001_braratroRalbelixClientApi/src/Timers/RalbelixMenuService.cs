@@ -142,7 +142,8 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     st.Write(byteArray, 0, byteArray.Length);
                 }
                 //Return the response
-                String s = new StreamReader(httpWebRequest.GetResponse().GetResponseStream()).ReadToEnd();
+                using var response = httpWebRequest.GetResponse();
+                String s = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 PluginContext.Log.Info("Response PutCategories ::: " + s);
             }
             catch (Exception e)
@@ -175,7 +176,8 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     st.Write(byteArray, 0, byteArray.Length);
                 }
                 //Return the response
-                string s = new StreamReader(httpWebRequest.GetResponse().GetResponseStream()).ReadToEnd();
+                using var response = httpWebRequest.GetResponse();
+                string s = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 PluginContext.Log.Info("PutItems reponse: " + s);
             }
             catch (Exception e)

@@ -48,7 +48,7 @@ namespace braratro.Ralbelix.Client.Api.WebApiClient
 		/// <param name="companyName">Название компании.</param>
 		public RalbelixPosWebApi(string apiKey, string companyName) : this(companyName)
 		{
-
+			ApiKey = apiKey;
 		}
 
 		#region Для подсистемы доставки
@@ -543,7 +543,7 @@ namespace braratro.Ralbelix.Client.Api.WebApiClient
 				parameters.Add("inn", inn);
 			}
 			PluginContext.Log.Info("Web request. Method (WithdrawCoins).");
-			return GetInnerProcessorHttpRequest<DtoWithdrawCoins>("rest/pos/payWithCoins", parameters, null);
+			return GetInnerProcessorHttpRequest<DtoWithdrawCoins>("rest/pos/withdrawCoins", parameters, null);
 		}
 
 		/// <summary>
@@ -1100,7 +1100,7 @@ namespace braratro.Ralbelix.Client.Api.WebApiClient
 			{
 				// The method, endpoint name, parameters, headers and body go to WebQuery
 				// unchanged. All of the POS calls pass null headers.
-				var response = _webQuery.SendRequest(method, apiName, parameters, headers, body);
+				using var response = _webQuery.SendRequest(method, apiName, parameters, headers, body);
 
 				PluginContext.Log.Info("-------RESPONSE-------");
 				PluginContext.Log.Info("ApiName: " + apiName);

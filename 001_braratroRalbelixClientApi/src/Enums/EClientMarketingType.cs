@@ -1,0 +1,10 @@
+namespace braratro.Ralbelix.Client.Api.Enums
+{
+	public enum EClientMarketingType
+	{
+		Presents,
+		Actions,
+		Recurrents,
+		Contests
+	}
+}
