@@ -43,7 +43,7 @@ case "${1:-test}" in
     echo "server log: ${TMPDIR:-/tmp}/ralbelix-server.log"
     mono "$(bin stubs/Resto.Front.Api/FrontRunner)/FrontRunner.exe" \
       "$(bin 001_braratroRalbelixClientApi)/braratro.Ralbelix.Client.Api.dll" \
-      "$(pwd)/stubs/Resto.Front.Api/FrontRunner/front-data.json"
+      "$(pwd)/stubs/Resto.Front.Api/FrontRunner/front-data.json" "$(pwd)/run/storage" "$(pwd)/run/front.log"
     ;;
   *)
     echo "usage: $0 [test|console|front]" >&2; exit 2

@@ -36,7 +36,7 @@ namespace braratro.Ralbelix.Client.Api.Properties
         }
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("e1000000-0000-0000-0000-000000000001")]
         public string MarketingSourcerId
         {
             get { return ((string)(this["MarketingSourcerId"])); }
