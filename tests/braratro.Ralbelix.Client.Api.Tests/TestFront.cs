@@ -14,11 +14,16 @@ namespace braratro.Ralbelix.Client.Api.Tests
     {
         private readonly StringWriter _output = new StringWriter();
 
-        public TestFront(string answers = "", string serverData = null, string marketingSourcerId = "e1000000-0000-0000-0000-000000000001")
+        public TestFront(string answers = "", string serverData = null, string marketingSourcerId = "e1000000-0000-0000-0000-000000000001",
+            string offlineQueue = null)
         {
             Server = new TestServer(serverData);
             Settings.Default["MarketingSourcerId"] = marketingSourcerId;
+            Settings.Default["LimitBonusPay"] = 50;
             StorageDir = Path.Combine(Path.GetTempPath(), "ralbelix-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(StorageDir);
+            if (offlineQueue != null)
+                File.WriteAllText(OfflineQueueFile, offlineQueue);
             Host = new FrontHost(TestServer.DataFile("front-data.json"), StorageDir, Path.Combine(StorageDir, "front.log"),
                 new StringReader(answers), _output);
             Host.LoadPlugins(typeof(RalbelixPlugin).Assembly);
@@ -29,6 +34,8 @@ namespace braratro.Ralbelix.Client.Api.Tests
         public string StorageDir { get; }
         public string Output => _output.ToString();
         public string Log => File.ReadAllText(Host.LogPath);
+        public string OfflineQueueFile => Path.Combine(StorageDir, "RalbelixAddCoinsOffline.json");
+        public string OfflineQueue => File.Exists(OfflineQueueFile) ? File.ReadAllText(OfflineQueueFile) : "";
 
         public string Run(params string[] commands)
         {

@@ -19,15 +19,23 @@ namespace braratro.Ralbelix.Client.Api.Tests
     public sealed class TestServer : IDisposable
     {
         private readonly StringWriter _output = new StringWriter();
-        private readonly RalbelixService _service;
+        private readonly string _dataFile;
+        private RalbelixService _service;
 
         public TestServer(string dataFile = null)
         {
             Port = FreePort();
             Url = "http://127.0.0.1:" + Port;
-            _service = new RalbelixService(dataFile ?? DataFile("ralbelix-data.json"), Port, TextWriter.Synchronized(_output));
-            _service.Start();
+            _dataFile = dataFile ?? DataFile("ralbelix-data.json");
+            Start();
             Settings.Default["RalbelixHost"] = Url;
+        }
+
+        /// <summary>Starts the server again on the same port, with its seeded state.</summary>
+        public void Start()
+        {
+            _service = new RalbelixService(_dataFile, Port, TextWriter.Synchronized(_output));
+            _service.Start();
         }
 
         public int Port { get; }
