@@ -166,7 +166,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
 
                 // Dictionary.Add throws if the key is already present. The catch below would log
                 // that as a creation error.
-                StatusCash.Add(deliveryOrder.DeliveryId.ToString(), DeliveryStatus.Unconfirmed);
+                lock (_locker) StatusCash.Add(deliveryOrder.DeliveryId.ToString(), DeliveryStatus.Unconfirmed);
             }
             catch (Exception e)
             {
@@ -457,7 +457,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 {
                     // Add throws on a duplicate id, and the catch below would then report the
                     // order as failed.
-                    OrdersCash.Add(ralbelixOrder.DeliveryData.Id, submitedEntities.Get(ralbelixOrderData.DeliveryOrderStub).DeliveryId.ToString());
+                    lock (_locker) OrdersCash.Add(ralbelixOrder.DeliveryData.Id, submitedEntities.Get(ralbelixOrderData.DeliveryOrderStub).DeliveryId.ToString());
                 }
 
                 // The order has already been submitted at this point. A payment failure only
@@ -706,7 +706,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 // The explicit House field wins. Otherwise the first short part with a digit is
                 // used (at most 6 chars, e.g. "12к1"), and First() throws when there is none,
                 // which sends the order to the placeholder address.
-                var takeHouse = order?.DeliveryData.Adress?.House.Count() > 0
+                var takeHouse = order?.DeliveryData.Adress?.House?.Count() > 0
                     ? order?.DeliveryData.Adress?.House
                     : fullStreetAdressArray
                         .Where(rce => !rce.Contains("Россия") && !rce.Contains(Settings.Default.City) && rce.Count() <= 6 &&
