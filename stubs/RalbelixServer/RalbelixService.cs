@@ -220,6 +220,8 @@ namespace RalbelixServer
                 }
             }
 
+            // The line is printed before the reply, so a caller that got its answer finds it printed.
+            Say(call.Line ?? $"{call.Path} answered");
             var bytes = new UTF8Encoding(false).GetBytes(body);
             var resp = ctx.Response;
             resp.StatusCode = status;
@@ -227,7 +229,6 @@ namespace RalbelixServer
             resp.ContentLength64 = bytes.Length;
             try { resp.OutputStream.Write(bytes, 0, bytes.Length); resp.Close(); }
             catch (Exception) { }
-            Say(call.Line ?? $"{call.Path} answered");
         }
 
         void Say(string line)
@@ -518,12 +519,14 @@ namespace RalbelixServer
         {
             var list = ParseBody(c) as JArray ?? throw new Refusal("body must be a JSON array");
             int hidden = 0, noKey = 0, unknownCategory = 0;
+            var shown = new List<string>();
             foreach (var item in list.OfType<JObject>())
             {
                 var key = (string)item["externalId"];
                 if (string.IsNullOrEmpty(key)) key = (string)item["id"];
                 if (string.IsNullOrEmpty(key)) { noKey++; continue; }
                 store[key] = item;
+                shown.Add(Shown(item, key));
                 if ((bool?)item["hidden"] == true) hidden++;
                 var cat = (string)item["externalCategoryId"];
                 if (store == _products && !string.IsNullOrEmpty(cat) && !_categories.ContainsKey(cat)) unknownCategory++;
@@ -533,8 +536,22 @@ namespace RalbelixServer
             if (unknownCategory > 0) notes.Add($"{unknownCategory} with unknown category");
             if (noKey > 0) notes.Add($"{noKey} skipped without externalId/id");
             notes.Add($"total {store.Count}");
-            c.Line = $"{what} {list.Count} items ({string.Join(", ", notes)})";
+            c.Line = $"{what} {list.Count} items ({string.Join(", ", notes)}): {string.Join("; ", shown)}";
             return new { response = true };
+        }
+
+        // One catalogue entry as the line shows it: name, cost, a key that is not the plain id
+        // (sized products), image, modifiers (min..max, "noAmount" when an option has it), hidden.
+        static string Shown(JObject item, string key)
+        {
+            var s = (string)item["name_ru"] ?? key;
+            if (((int?)item["cost"] ?? 0) != 0) s += " " + (int)item["cost"];
+            if (key.Contains("|")) s += " id " + key;
+            if (!string.IsNullOrEmpty((string)item["base64images"])) s += " +image";
+            var mods = (item["modifiers"] as JArray)?.Select(m => $"{m["name"]} {m["min"]}..{m["max"]}"
+                + ((m["options"] as JArray)?.Any(o => (bool?)o["noAmount"] == true) == true ? " noAmount" : "")).ToList();
+            if (mods?.Count > 0) s += " mods[" + string.Join(", ", mods) + "]";
+            return (bool?)item["hidden"] == true ? s + " hidden" : s;
         }
 
         // ---------- delivery orders ----------
