@@ -40,6 +40,7 @@ namespace braratro.Ralbelix.Client.Api.Tests
 
         public int Port { get; }
         public string Url { get; }
+        public void AddIncomingOrder(string json) => _service.AddIncomingOrder(json);
 
         public List<string> Lines => _output.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim()).ToList();
 
