@@ -143,7 +143,6 @@ namespace FrontRunner
                     case "cooked": Cooked(args); break;
                     case "stock": Stock(args); break;
                     case "session": Session(args); break;
-                    case "errors": ListErrors(); break;
                     case "wait": Wait(args); break;
                     case "quit":
                     case "exit":
@@ -175,7 +174,6 @@ namespace FrontRunner
             Say("  cooked <DeliveryId>             mark a delivery's items cooked");
             Say("  stock <product> <amount|remove> change a product's remaining amount");
             Say("  session open | session close    open or close the cafe session");
-            Say("  errors                          list the error messages shown");
             Say("  wait <seconds>                  let the plug-in's timers work");
             Say("  quit                            unload the plug-ins and stop");
         }
@@ -248,13 +246,6 @@ namespace FrontRunner
             if (buttons.Count == 0) Say("no plug-in buttons");
             for (var i = 0; i < buttons.Count; i++)
                 Say($"{i}. {buttons[i].Caption}");
-        }
-
-        private void ListErrors()
-        {
-            var errors = ErrorMessages;
-            if (errors.Count == 0) Say("no error messages");
-            foreach (var e in errors) Say(e);
         }
 
         // ----- commands -----
