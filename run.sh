@@ -13,7 +13,7 @@ if ! command -v mono >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete
 fi
 
-PORT="${RALBELIX_PORT:-8765}"
+PORT=8765  # the port that the shipped configs name
 bin() { echo "$1/bin/Debug/net48"; }
 
 start_server() {
