@@ -49,12 +49,12 @@ namespace braratro.Ralbelix.Client.Api
 
         private void HandlerCafeSessionClosing((IReceiptPrinter receiptPrinter, IViewManager viewManager) tuple)
         {
-            // Both caches are cleared before the retry pass, so anything still pending at session
-            // close is discarded rather than retried.
+            // Pending credits get one more send before both caches are cleared, so only what
+            // still fails at session close is discarded.
+            AddCoinsHandler();
+
             _cacheRalbelixAddCoinsOffline.Clear();
             _cacheRalbelixActions.Clear();
-
-            AddCoinsHandler();
         }
 
         private void HandlerCafeSessionOpening((IReceiptPrinter receiptPrinter, IViewManager viewManager) tuple)

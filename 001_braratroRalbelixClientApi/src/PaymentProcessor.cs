@@ -95,14 +95,14 @@ namespace braratro.Ralbelix.Client.Api
 
 				if (resultChoose == 0)
 				{
-					// Clear the listener before subscribing so keystrokes typed earlier are not
-					// taken as the QR text.
+					// Clear the listener and any signal left by a scan that came after an earlier
+					// wait ended, before subscribing, so neither is taken as the QR text.
 					_keyboardListener.Clear();
+					_qrReceived.Reset();
 					_keyboardListener.NewText += QrCodeHandler;
 
 					// Wait at most 10 seconds for one scanned line. The AutoResetEvent resets
-					// itself once a wait succeeds, so the next order starts waiting with no signal
-					// set.
+					// itself once a wait succeeds.
 					if (!_qrReceived.WaitOne(10000))
 					{
 						_qrCode = null;
@@ -276,9 +276,14 @@ namespace braratro.Ralbelix.Client.Api
 			}
 			catch (PaymentActionFailedException ex)
 			{
-				// Only PaymentActionFailedException reaches the host, rethrown with its message.
-				// Every other exception is logged and swallowed, so payment goes on.
+				// Only PaymentActionFailedException, rethrown with its message, and the cashier's
+				// cancel reach the host. Every other exception is logged and swallowed, so payment
+				// goes on.
 				throw new PaymentActionFailedException(ex.Message);
+			}
+			catch (PaymentActionCancelledException)
+			{
+				throw;
 			}
 			catch (Exception ex)
 			{
@@ -374,6 +379,12 @@ namespace braratro.Ralbelix.Client.Api
 						// missing, Pay fails when points were to be redeemed.
 						modelRalbelixOrder.IdHold = holdCoinsResult.Result.Response;
 						_cacheRalbelixOrders.AddOrUpdate(order.Id, modelRalbelixOrder);
+					}
+					else
+					{
+						// The cashier went on without the service: nothing is held, so the
+						// payment item below redeems nothing.
+						modelRalbelixOrder.WithdrawCoins = 0f;
 					}
 				}
 				else
@@ -624,42 +635,43 @@ namespace braratro.Ralbelix.Client.Api
 			{
 				PluginContext.Log.InfoFormat("(Ralbelix) Return payment for order ({0})", orderId);
 
-				// Rollback data is written by Pay. Without a phone number or an accrual
-				// transaction id there is nothing to return.
+				// Rollback data is written by Pay. Without a phone number there is nothing to
+				// return.
 				var rollbackData = context.GetRollbackData<ModelRollbackData>();
 				if (rollbackData == null || string.IsNullOrEmpty(rollbackData.PhoneNumber))
 				{
 					return;
 				}
 
-				if (string.IsNullOrEmpty(rollbackData.AddCoinsTransactionId))
+				// Without an accrual id (the accrual failed, was skipped or was already taken back)
+				// only the redeemed points are returned.
+				ApiResult<DtoFindTransaction> findTransaction = null;
+				if (!string.IsNullOrEmpty(rollbackData.AddCoinsTransactionId))
 				{
-					return;
-				}
+					findTransaction = _ralbelixPosWebApi.FindTransaction(rollbackData.AddCoinsTransactionId, Settings.Default.Pin);
+					if (!findTransaction.Status)
+					{
+						PluginContext.Log.Error($"Failed to return payment. OrderId: {orderId}");
+						throw new PaymentActionFailedException("Не удалось выполнить возврат. Проверьте соединение с сетью интернет.");
+					}
 
-				var findTransaction = _ralbelixPosWebApi.FindTransaction(rollbackData.AddCoinsTransactionId, Settings.Default.Pin);
-				if (!findTransaction.Status)
-				{
-					PluginContext.Log.Error($"Failed to return payment. OrderId: {orderId}");
-					throw new PaymentActionFailedException("Не удалось выполнить возврат. Проверьте соединение с сетью интернет.");
-				}
+					// First take back the points credited for this order, using the amount and phone
+					// stored with the transaction.
+					var withdrawCoins = _ralbelixPosWebApi.WithdrawCoins(findTransaction.Result.Response.Coins, findTransaction.Result.Response.Phone, Settings.Default.Pin);
+					if (!withdrawCoins.Status)
+					{
+						PluginContext.Log.Error($"Failed to return payment. OrderId: {orderId}");
+						throw new PaymentActionFailedException("Не удалось выполнить возврат. Проверьте соединение с сетью интернет.");
+					}
 
-				// First take back the points credited for this order, using the amount and phone
-				// stored with the transaction.
-				var withdrawCoins = _ralbelixPosWebApi.WithdrawCoins(findTransaction.Result.Response.Coins, findTransaction.Result.Response.Phone, Settings.Default.Pin);
-				if (!withdrawCoins.Status)
-				{
-					PluginContext.Log.Error($"Failed to return payment. OrderId: {orderId}");
-					throw new PaymentActionFailedException("Не удалось выполнить возврат. Проверьте соединение с сетью интернет.");
+					// Clear the accrual id right away. If the next step fails and the return is
+					// retried, the credited points are not withdrawn a second time.
+					context.SetRollbackData(new ModelRollbackData(findTransaction.Result.Response.Phone)
+					{
+						AddCoinsTransactionId = string.Empty,
+						WithdrawCoinsTransactionId = rollbackData.WithdrawCoinsTransactionId
+					});
 				}
-
-				// Clear the accrual id right away. If the next step fails and the return is
-				// retried, the credited points are not withdrawn a second time.
-				context.SetRollbackData(new ModelRollbackData(findTransaction.Result.Response.Phone)
-				{
-					AddCoinsTransactionId = string.Empty,
-					WithdrawCoinsTransactionId = rollbackData.WithdrawCoinsTransactionId
-				});
 
 				if (string.IsNullOrEmpty(rollbackData.WithdrawCoinsTransactionId))
 				{
@@ -697,6 +709,7 @@ namespace braratro.Ralbelix.Client.Api
 			catch (Exception ex)
 			{
 				PluginContext.Log.Error($"{ex}");
+				throw new PaymentActionFailedException(ex.Message);
 			}
 		}
 
@@ -878,6 +891,9 @@ namespace braratro.Ralbelix.Client.Api
 		[NotNull, CanBeNull]
 		public void Dispose()
 		{
+			if (_keyboardListener != null)
+				_keyboardListener.NewText -= QrCodeHandler;
+			_qrReceived?.Dispose();
 		}
 
 		/// <summary>
@@ -922,8 +938,8 @@ namespace braratro.Ralbelix.Client.Api
 					return;
 				}
 
-				// The cache entry is removed before any network call. If Pay runs again for this
-				// order, it finds nothing and returns.
+				// The cache entry is removed before any network call, and put back when the
+				// withdrawal fails, so a Pay run again for this order tries it again.
 				_cacheRalbelixOrders.Delete(order.Id);
 
 				// When the order only earns points, its credit was queued in OnPaymentAdded, so
@@ -947,6 +963,7 @@ namespace braratro.Ralbelix.Client.Api
 				if (!withdrawCoins.Status)
 				{
 					PluginContext.Log.Error($"Failed to withdraw points to the client: {modelRalbelixOrders.PhoneNumber}. OrderId: {order.Id}");
+					_cacheRalbelixOrders.AddOrUpdate(order.Id, modelRalbelixOrders);
 					throw new PaymentActionFailedException(
 						$"Не удалось списать баллы с клиента для заказа {order.Id}. Проверьте соединение с сетью интернет.");
 				}
@@ -996,6 +1013,7 @@ namespace braratro.Ralbelix.Client.Api
 			catch (Exception ex)
 			{
 				PluginContext.Log.Error($"{ex}");
+				throw new PaymentActionFailedException(ex.Message);
 			}
 		}
 

@@ -1,6 +1,8 @@
 using System.Linq;
+using braratro.Ralbelix.Client.Api.Models;
 using braratro.Ralbelix.Client.Api.Properties;
 using braratro.Ralbelix.Client.Api.WebApiClient;
+using Resto.Front.Api.Extensions;
 using Xunit;
 
 namespace braratro.Ralbelix.Client.Api.Tests
@@ -37,21 +39,22 @@ namespace braratro.Ralbelix.Client.Api.Tests
         }
 
         [Fact]
-        public void GuestFoundByQrAndRefusedWhenUnknownOrUnreadable()
+        public void GuestFoundByQrAndRefusedWhenUnknownOrUnreadableOrCancelled()
         {
-            using (var front = new TestFront("0\n{\"phone\": \"" + Guest + "\"}\nn\n\n" + "0\nnot a qr\n" + "1\n70000000001\n"))
+            using (var front = new TestFront("0\n{\"phone\": \"" + Guest + "\"}\nn\n\n" + "0\nnot a qr\n" + "1\n70000000001\n" + "1\n\n"))
             {
                 Assert.Contains("Ф.И.О.: Иван Петров", front.Run("pay 2"));
                 Assert.Contains("payment failed: Не удалось прочитать QR код", front.Run("pay 3"));
                 Assert.Contains("payment failed: Клиент не зарегестрирован в системе Ralbelix.", front.Run("pay 3"));
+                Assert.Contains("payment failed: Payment action cancelled.", front.Run("pay 3"));
                 Assert.Empty(front.Host.Store.FindOrderByNumber(3).Payments);
             }
         }
 
         [Fact]
-        public void EarnOnlyIsQueuedAndSentOnClose()
+        public void EarnOnlyIsQueuedAndSentOnCloseOrSessionClose()
         {
-            using (var front = new TestFront(Manual + "n\n\n"))
+            using (var front = new TestFront(Manual + "n\n\n" + Manual + "n\n\n"))
             {
                 front.Run("pay 2");
 
@@ -63,6 +66,24 @@ namespace braratro.Ralbelix.Client.Api.Tests
                 Assert.Equal(1, front.CountLines("charge " + Guest + " amount=320 coins=+32"));
                 Assert.DoesNotContain(Guest, front.OfflineQueue);
                 Assert.Equal(832f, Coins());
+
+                front.Run("pay 3", "session close");
+                Assert.Equal(1, front.CountLines("charge " + Guest + " amount=500 coins=+50"));
+            }
+        }
+
+        [Fact]
+        public void FailedHoldGoesOnWithoutRedeeming()
+        {
+            using (var front = new TestFront(Manual + "y\n300\ny\n\n"))
+            {
+                // Another payment holds 700 of the guest's 800 coins.
+                new RalbelixPosWebApi("<API_KEY>", "test").HoldCoins(700f, Guest, "1");
+
+                front.Run("pay 1");
+
+                Assert.Equal(0m, front.Host.Store.FindOrderByNumber(1).Payments.Single().Sum);
+                Assert.Contains("\"Sum\": 1000", front.OfflineQueue);
             }
         }
 
@@ -132,7 +153,7 @@ namespace braratro.Ralbelix.Client.Api.Tests
         [Fact]
         public void RefundTakesBackAccruedAndGivesBackRedeemed()
         {
-            using (var front = new TestFront(Manual + "y\n300\n\n"))
+            using (var front = new TestFront(Manual + "y\n300\n\n" + Manual + "y\n300\n\n"))
             {
                 front.Run("pay 1");
                 var output = front.Run("refund 1");
@@ -141,6 +162,14 @@ namespace braratro.Ralbelix.Client.Api.Tests
                 Assert.Equal(1, front.CountLines("withdrawCoins " + Guest + " coins=-100"));
                 Assert.Equal(1, front.CountLines("addCoins " + Guest + " coins=+300"));
                 Assert.Equal(800f, Coins());
+
+                // As Pay leaves it when the accrual failed after the withdrawal.
+                front.Run("pay 1");
+                var context = front.Host.Store.FindOrderByNumber(1).Payments.Single().Context;
+                context.SetRollbackData(new ModelRollbackData(Guest) { WithdrawCoinsTransactionId = context.GetRollbackData<ModelRollbackData>().WithdrawCoinsTransactionId });
+                front.Run("refund 1");
+                Assert.Equal(2, front.CountLines("addCoins " + Guest + " coins=+300"));
+                Assert.Equal(900f, Coins());
             }
         }
 
