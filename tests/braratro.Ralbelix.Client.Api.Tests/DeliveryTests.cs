@@ -69,10 +69,13 @@ namespace braratro.Ralbelix.Client.Api.Tests
             {
                 var unknown = Queue(front, Courier, "Россия, Москва, Садовая, 7", Pay("3", 100, true), Dish("01"));
                 var unparsed = Queue(front, Courier, "у фонтана", Pay("3", 100, true), Dish("01"));
+                var lettered = Queue(front, Courier, "Россия, Москва, Тверская, 12а", Pay("3", 100, true), Dish("01"));
 
                 var created = Import(front, unknown).Address;
                 Assert.Equal("Садовая 7", created.StreetName + " " + created.House.Trim());
                 Assert.Contains(front.Host.Store.Streets, s => s.Name == "Садовая");
+                var house = Import(front, lettered).Address;
+                Assert.Equal("Тверская 12а", house.StreetName + " " + house.House.Trim());
 
                 var placeholder = Import(front, unparsed);
                 Assert.Equal(Guid.Parse("f8aaf1ec-8f46-907f-9357-e4c27bab5f78"), placeholder.Address.StreetId);
@@ -179,10 +182,10 @@ namespace braratro.Ralbelix.Client.Api.Tests
         private static int ImportSimple(TestFront front, out string id) =>
             Import(front, id = Queue(front, Pickup, "", Pay("2", 45000, false), Dish("01"))).DeliveryId;
 
-        /// <summary>Polls (once per front: the poll takes every queued order) and waits for the order's acceptance.</summary>
+        /// <summary>Polls, unless a poll has taken the order already, and waits for the order's acceptance.</summary>
         private static DeliveryOrder Import(TestFront front, string id)
         {
-            if (front.CountLines("getBraratroOrders") < 2)
+            if (!front.Server.Lines.Any(l => l.StartsWith("getBraratroOrders") && l.Contains(id)))
                 OrderService.InitTimer();
             Assert.True(Until(() => Events(front, id).Contains("changeStatus Ralbelix|OrderAccepted")));
             var delivery = front.Host.Store.DeliveryOrders.Single(d => d.CustomApiData == id);

@@ -117,9 +117,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 {
                     // An order already taken by a thread is skipped here. The id is only added
                     // inside the thread, so two passes that overlap can both start the same order.
-                    if (_handledOrderId.Contains(order.DeliveryData.Id))
+                    lock (_locker)
                     {
-                        continue;
+                        if (_handledOrderId.Contains(order.DeliveryData.Id))
+                        {
+                            continue;
+                        }
                     }
 
                     // Each order gets its own thread, so one slow order cannot hold up the rest.
@@ -143,7 +146,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
         {
             // The id is marked handled before creation is attempted, so an order that fails is
             // never retried by the timer.
-            _handledOrderId.Add(order.DeliveryData.Id);
+            lock (_locker) _handledOrderId.Add(order.DeliveryData.Id);
             try
             {
                 var deliveryOrder = CreateDelivery(order);
@@ -441,12 +444,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     session.ChangeDeliveryMarketingSource(ralbelixOrderData.DeliveryOrderStub, marketingSource);
                 }
 
-                // The parsed time is compared with UtcNow. A parsed time that is not in the future
-                // keeps the default set at creation, current time plus the default delivery
-                // duration.
+                // The parsed time is local, as the terminal's clock. A parsed time that is not in
+                // the future keeps the default set at creation, current time plus the default
+                // delivery duration.
                 if (DateTime.TryParse(ralbelixOrder.DeliveryData.ExpectedTime, out var time))
                 {
-                    if(time > DateTime.UtcNow)
+                    if(time > DateTime.Now)
                     {
                         session.ChangeDeliveryExpectedDeliverTime(time, ralbelixOrderData.DeliveryOrderStub);
                     }
@@ -730,11 +733,11 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     Entrance = _entrance
                 };
 
-                // Street candidates: parts longer than 3 chars that are not all digits. They are
-                // joined back with ", " to form the name that is searched for.
+                // Street candidates: parts longer than 3 chars that are not all digits and not the
+                // house. They are joined back with ", " to form the name that is searched for.
                 var takeStreet = fullStreetAdressArray.Where(
                     rce => !rce.Contains("Россия") && !rce.Contains(Settings.Default.City) && rce.Count() > 3 &&
-                    rce.All(char.IsDigit) == false)
+                    rce.All(char.IsDigit) == false && rce.Trim() != takeHouse.Trim())
                     .ToList();
                 
                 var Streets = PluginContext.Operations.SearchStreets(string.Join(", ", takeStreet.ToArray()), SearchType.Words, StreetFields.Name);
