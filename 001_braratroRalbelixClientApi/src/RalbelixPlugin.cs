@@ -229,7 +229,7 @@ namespace braratro.Ralbelix.Client.Api
                                     Id = item.Key.Id.ToString(), 
                                     NameRu = item.Key.Name,
                                     Hidden = false,
-                                    ExternalCategoryId = PluginContext.Operations.TryGetParentByProduct(item.Key).Id.ToString()
+                                    ExternalCategoryId = PluginContext.Operations.TryGetParentByProduct(item.Key)?.Id.ToString()
                                 });
                             }
 
@@ -245,7 +245,7 @@ namespace braratro.Ralbelix.Client.Api
                                     Id = item.Id.ToString(),
                                     NameRu = item.Name,
                                     Hidden = false,
-                                    ExternalCategoryId = PluginContext.Operations.TryGetParentByProduct(item).Id.ToString()
+                                    ExternalCategoryId = PluginContext.Operations.TryGetParentByProduct(item)?.Id.ToString()
                                 });
                             }
                         }
@@ -262,7 +262,7 @@ namespace braratro.Ralbelix.Client.Api
                                     Id = item.Key.Id.ToString(),
                                     NameRu = item.Key.Name,
                                     Hidden = true,
-                                    ExternalCategoryId = PluginContext.Operations.TryGetParentByProduct(item.Key).Id.ToString()
+                                    ExternalCategoryId = PluginContext.Operations.TryGetParentByProduct(item.Key)?.Id.ToString()
                                 });
                             }
                         }
@@ -390,7 +390,7 @@ namespace braratro.Ralbelix.Client.Api
            
            // Ends the menu button, both notification subscriptions, the payment processor and the
            // order subscriber together.
-           _subscriptions.Dispose();
+           _subscriptions?.Dispose();
            
         }
     }

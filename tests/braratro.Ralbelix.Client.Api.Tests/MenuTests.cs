@@ -60,11 +60,12 @@ namespace braratro.Ralbelix.Client.Api.Tests
             {
                 var before = front.Server.Lines.Count;
 
-                front.Run("stock Кола 30", "stock Морс 5", "stock Тирамису remove", "stock Сок 10");
+                // "Пакет" is in no product group.
+                front.Run("stock Пакет 10", "stock Кола 30", "stock Морс 5", "stock Тирамису remove", "stock Сок 10");
 
                 var sent = front.Server.Lines.Skip(before).Where(l => l.StartsWith("saveProducts 1 items"))
                     .Select(l => l.Substring(l.IndexOf("): ", StringComparison.Ordinal) + 3));
-                Assert.Equal(new[] { "Кола 0.5", "Морс", "Тирамису hidden" }, sent);
+                Assert.Equal(new[] { "Пакет", "Кола 0.5", "Морс", "Тирамису hidden" }, sent);
             }
         }
 
