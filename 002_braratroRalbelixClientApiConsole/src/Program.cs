@@ -52,9 +52,7 @@ namespace braratro.Ralbelix.Client.Api.Console
             System.Console.ForegroundColor = ConsoleColor.Yellow;
             System.Console.WriteLine("Check pin");
             System.Console.ForegroundColor = ConsoleColor.White;
-            // This call passes the literal "1" rather than the Pin field, so changing Pin leaves
-            // the PIN check untouched.
-            var apiResultCheckPin = examples.CheckPin("1");
+            var apiResultCheckPin = examples.CheckPin(Pin);
             System.Console.WriteLine("Http status: {0}", apiResultCheckPin.StatusCode);
             System.Console.WriteLine("Status: {0}", apiResultCheckPin.Status);
             System.Console.WriteLine("Error: {0}", apiResultCheckPin.Error);
