@@ -34,7 +34,7 @@ case "${1:-test}" in
   console)
     dotnet build Ralbelix.slnx -v q
     start_server
-    echo | mono "$(bin 002_braratroRalbelixClientApiConsole)/braratro.Ralbelix.Client.Api.Console.exe"
+    echo | mono "$(bin braratro.Ralbelix.Client.Api.Console)/braratro.Ralbelix.Client.Api.Console.exe"
     echo "--- server ---"; cat "${TMPDIR:-/tmp}/ralbelix-server.log"
     ;;
   front)
@@ -42,7 +42,7 @@ case "${1:-test}" in
     start_server
     echo "server log: ${TMPDIR:-/tmp}/ralbelix-server.log"
     mono "$(bin stubs/Resto.Front.Api/FrontRunner)/FrontRunner.exe" \
-      "$(bin 001_braratroRalbelixClientApi)/braratro.Ralbelix.Client.Api.dll" \
+      "$(bin braratro.Ralbelix.Client.Api)/braratro.Ralbelix.Client.Api.dll" \
       "$(pwd)/stubs/Resto.Front.Api/FrontRunner/front-data.json" "$(pwd)/run/storage" "$(pwd)/run/front.log"
     ;;
   *)
