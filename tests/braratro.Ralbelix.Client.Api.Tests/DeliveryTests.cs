@@ -10,7 +10,7 @@ using Xunit;
 namespace braratro.Ralbelix.Client.Api.Tests
 {
     /// <summary>
-    /// Jobs 6 and 7: incoming orders queued on the replacement server become front deliveries on
+    /// Incoming orders queued on the replacement server become front deliveries on
     /// OrderService's poll, and the plug-in's handler reports their status changes. Each order gets
     /// its own id, since OrderService skips an id it has handled for the life of the process.
     /// </summary>

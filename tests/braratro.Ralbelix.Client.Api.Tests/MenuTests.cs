@@ -9,7 +9,7 @@ using Xunit;
 namespace braratro.Ralbelix.Client.Api.Tests
 {
     /// <summary>
-    /// Jobs 8 and 9: the menu upload and the stock changes as the plug-in sends them, then the
+    /// The menu upload and the stock changes as the plug-in sends them, then the
     /// converter's rules under them.
     /// </summary>
     public class MenuTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace braratro.Ralbelix.Client.Api.Tests
 {
     /// <summary>
-    /// Jobs 2 to 5: paying an order with the "Ralbelix" payment type, as the front calls the
+    /// Paying an order with the "Ralbelix" payment type, as the front calls the
     /// registered PaymentProcessor, and closing or refunding it (OrderChangedSubscriber).
     /// Order 1 costs 1000, order 2 costs 320; guest 79001234567 has 800 coins and 10 percent.
     /// </summary>

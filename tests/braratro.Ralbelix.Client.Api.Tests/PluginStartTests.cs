@@ -6,7 +6,7 @@ using Xunit;
 namespace braratro.Ralbelix.Client.Api.Tests
 {
     /// <summary>
-    /// Job 1: the plug-in's start and stop as the front creates and disposes it.
+    /// The plug-in's start and stop as the front creates and disposes it.
     /// </summary>
     public class PluginStartTests
     {
