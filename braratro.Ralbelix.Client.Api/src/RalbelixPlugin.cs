@@ -87,7 +87,7 @@ namespace braratro.Ralbelix.Client.Api
 
                 // Only a warning: loading goes on with an unparsable marketing source id, and an
                 // empty value also raises the message.
-                if (!Guid.TryParse(Settings.Default.MarketingSourcerId, out var _))
+                if (!Guid.TryParse(Settings.Default.MarketingSourcerId, out _))
                 {
                     PluginContext.Operations.AddErrorMessage("Заполните поле MarketingSourcerId в  braratro.Ralbelix.Client.Api.dll.config","RALBELIX");
                 }
@@ -99,8 +99,8 @@ namespace braratro.Ralbelix.Client.Api
                 var orderChangedSubscriber = new OrderChangedSubscriber(_cacheRalbelixAddCoinsOffline, _cacheRalbelixActions);
                 // Both dictionaries are recreated on every construction, discarding any earlier
                 // entries before open orders are read back in.
-                OrderService.StatusCash = new Dictionary<string, DeliveryStatus>();
-                OrderService.OrdersCash = new Dictionary<string, string>();
+                OrderService.StatusCache = new Dictionary<string, DeliveryStatus>();
+                OrderService.OrdersCache = new Dictionary<string, string>();
 
 
                 var marSources = PluginContext.Operations.GetMarketingSources();
@@ -108,7 +108,7 @@ namespace braratro.Ralbelix.Client.Api
                 foreach (var m in marSources)
                 {
                     marInfo += string.IsNullOrEmpty(marInfo)
-                        ? $"MarketingSourыces:\nMarketingSource: \"{m.Name}\" ID:  {m.Id}"
+                        ? $"MarketingSources:\nMarketingSource: \"{m.Name}\" ID:  {m.Id}"
                         : $"\nMarketingSource: \"{m.Name}\" ID:  {m.Id}";
                 }
 
@@ -177,10 +177,10 @@ namespace braratro.Ralbelix.Client.Api
                     {
                         // Removing before adding keeps Add from throwing when two orders share an
                         // external id or a delivery id; the last one read wins.
-                        OrderService.OrdersCash.Remove(ralbelixOrder.CustomApiData);
-                        OrderService.StatusCash.Remove(ralbelixOrder.DeliveryId.ToString());
-                        OrderService.OrdersCash.Add(ralbelixOrder.CustomApiData, ralbelixOrder.DeliveryId.ToString());
-                        OrderService.StatusCash.Add(ralbelixOrder.DeliveryId.ToString(), ralbelixOrder.DeliveryStatus);
+                        OrderService.OrdersCache.Remove(ralbelixOrder.CustomApiData);
+                        OrderService.StatusCache.Remove(ralbelixOrder.DeliveryId.ToString());
+                        OrderService.OrdersCache.Add(ralbelixOrder.CustomApiData, ralbelixOrder.DeliveryId.ToString());
+                        OrderService.StatusCache.Add(ralbelixOrder.DeliveryId.ToString(), ralbelixOrder.DeliveryStatus);
                     }
                 }
 
@@ -269,10 +269,10 @@ namespace braratro.Ralbelix.Client.Api
 
                         return StockProducts;
                     })
-                    .Where((List<RalbelixMenuItemModel> StockProducts) => StockProducts.Any())
-                    .Subscribe((List<RalbelixMenuItemModel> StockProducts) =>
+                    .Where(products => products.Any())
+                    .Subscribe(products =>
                     {
-                        RalbelixMenuService.PutItems(StockProducts);
+                        RalbelixMenuService.PutItems(products);
                     }));
 
                 RalbelixMenuService.InitTimer();
@@ -306,7 +306,7 @@ namespace braratro.Ralbelix.Client.Api
 
         /// <summary>
         /// Reports a delivery status change to the loyalty service only for orders registered in
-        /// OrdersCash, looking them up by delivery id.
+        /// OrdersCache, looking them up by delivery id.
         /// </summary>
         public void HandlerDeliveryOrderUpdate(EntityChangedEventArgs<IDeliveryOrder> obj)
         {
@@ -314,13 +314,13 @@ namespace braratro.Ralbelix.Client.Api
             {
                 // A default pair means no external id maps to this delivery id, so orders from
                 // other channels are ignored.
-                if (!OrderService.OrdersCash.FirstOrDefault(x => x.Value == obj.Entity.DeliveryId.ToString()).Equals(default(KeyValuePair<string, string>)))
+                if (!OrderService.OrdersCache.FirstOrDefault(x => x.Value == obj.Entity.DeliveryId.ToString()).Equals(default(KeyValuePair<string, string>)))
                 {
-                    if (OrderService.StatusCash.ContainsKey(obj.Entity.DeliveryId.ToString()))
+                    if (OrderService.StatusCache.ContainsKey(obj.Entity.DeliveryId.ToString()))
                     {
-                        var oldStatus = OrderService.StatusCash[obj.Entity.DeliveryId.ToString()];
+                        var oldStatus = OrderService.StatusCache[obj.Entity.DeliveryId.ToString()];
                         var newStatus = obj.Entity.DeliveryStatus;
-                        var orderId = OrderService.OrdersCash.FirstOrDefault(x => x.Value == obj.Entity.DeliveryId.ToString()).Key;
+                        var orderId = OrderService.OrdersCache.FirstOrDefault(x => x.Value == obj.Entity.DeliveryId.ToString()).Key;
 
                         var statusInfo = string.Empty;
                         // Null when the order has no items; only a true result counts as cooked
@@ -333,30 +333,30 @@ namespace braratro.Ralbelix.Client.Api
                         // repeated update or a step back, is not reported.
                         if (newStatus <= oldStatus)
                             return;
-                        OrderService.StatusCash[obj.Entity.DeliveryId.ToString()] = newStatus;
+                        OrderService.StatusCache[obj.Entity.DeliveryId.ToString()] = newStatus;
 
                         switch (newStatus)
                         {
                             case DeliveryStatus.Cooking:
                                 // Cooking is reported as ready to ship once every product item has
                                 // a cooking finish time.
-                                statusInfo = isCooked == true ? "Ralbelix|OrderReadyToShip" : "Ralbelix|OrderCooking";
+                                statusInfo = isCooked == true ? RalbelixConstants.OrderReadyToShip : RalbelixConstants.OrderCooking;
                                 break;
                             case DeliveryStatus.Shipped:
-                                statusInfo = "Ralbelix|OrderShipped";
+                                statusInfo = RalbelixConstants.OrderShipped;
                                 break;
                             case DeliveryStatus.Delivered:
-                                statusInfo = "Ralbelix|OrderDelivered";
+                                statusInfo = RalbelixConstants.OrderDelivered;
                                 break;
                             case DeliveryStatus.Closed:
                                 // Closing marks the loyalty order paid and cancelling cancels it,
                                 // each before the status message is sent.
                                 OrderService.SetPaid(orderId);
-                                statusInfo = "Ralbelix|OrderClosed";
+                                statusInfo = RalbelixConstants.OrderClosed;
                                 break;
                             case DeliveryStatus.Cancelled:
-                                OrderService.CancellOrder(orderId);
-                                statusInfo = "Ralbelix|OrderCancelled";
+                                OrderService.CancelOrder(orderId);
+                                statusInfo = RalbelixConstants.OrderCancelled;
                                 break;
                         }
 

@@ -190,7 +190,7 @@ namespace braratro.Ralbelix.Client.Api.Tests
             Assert.True(Until(() => Events(front, id).Contains("changeStatus Ralbelix|OrderAccepted")));
             var delivery = front.Host.Store.DeliveryOrders.Single(d => d.CustomApiData == id);
             // The plug-in records the status just after the service answered OrderAccepted.
-            Assert.True(Until(() => OrderService.StatusCash.ContainsKey(delivery.DeliveryId.ToString())));
+            Assert.True(Until(() => OrderService.StatusCache.ContainsKey(delivery.DeliveryId.ToString())));
             return delivery;
         }
 

@@ -19,9 +19,9 @@ namespace braratro.Ralbelix.Client.Api.Tests
                 Assert.Equal("ralbelix", operations.PaymentProcessors.Single().PaymentSystemKey);
                 Assert.Equal("Ralbelix: Обновить каталог", operations.Buttons.Single().Caption);
                 Assert.Empty(operations.ErrorMessages);
-                Assert.Equal("101", OrderService.OrdersCash["R-0999"]);
-                Assert.Equal(DeliveryStatus.Cooking, OrderService.StatusCash["101"]);
-                Assert.DoesNotContain("102", OrderService.OrdersCash.Values);
+                Assert.Equal("101", OrderService.OrdersCache["R-0999"]);
+                Assert.Equal(DeliveryStatus.Cooking, OrderService.StatusCache["101"]);
+                Assert.DoesNotContain("102", OrderService.OrdersCache.Values);
                 Assert.Contains("MarketingSource: \"Ralbelix\"", front.Log);
                 Assert.Contains("was successfully registered", front.Log);
 

@@ -54,12 +54,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
         /// Maps a service order id to the front delivery id it produced. ProcessingRalbelixOrder only
         /// reports an order back when this map holds its id.
         /// </summary>
-        public static Dictionary<string, string> OrdersCash { get; set; }
+        public static Dictionary<string, string> OrdersCache { get; set; }
         /// <summary>
         /// Front delivery id to the last known status. It is never initialised here, so it must be
         /// set elsewhere before the first order reaches ProcessingRalbelixOrder.
         /// </summary>
-        public static Dictionary<string, DeliveryStatus> StatusCash { get; set; }
+        public static Dictionary<string, DeliveryStatus> StatusCache { get; set; }
         private static TimerCallback _callBack { get; set; }
         private static Timer _timer { get; set; }
 
@@ -103,7 +103,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
             try
             {
                 // The map must exist before any worker thread reads or adds to it.
-                OrdersCash = (OrdersCash ?? new Dictionary<string, string>());
+                OrdersCache = (OrdersCache ?? new Dictionary<string, string>());
                 // When a fetch fails, RalbelixOrders keeps its previous value, so the orders from
                 // the last successful fetch are walked again. The _handledOrderId check below is
                 // what keeps them from being created twice.
@@ -156,20 +156,20 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 }
 
                 // An entry exists only after SubmitChanges returned a result in CreateDelivery.
-                if (OrdersCash.ContainsKey(order.DeliveryData.Id) == false)
+                if (OrdersCache.ContainsKey(order.DeliveryData.Id) == false)
                 {
                     return;
                 }
 
                 // Mark processed on the service first, then report acceptance. An exception in
-                // either call skips the StatusCash entry, and the catch below logs it.
+                // either call skips the StatusCache entry, and the catch below logs it.
                 CreateRalbelixOrderOnBraratro(order);
 
-                SendOrderInfoToRalbelix(order.DeliveryData.Id, deliveryOrder, "Ralbelix|OrderAccepted");
+                SendOrderInfoToRalbelix(order.DeliveryData.Id, deliveryOrder, RalbelixConstants.OrderAccepted);
 
                 // Dictionary.Add throws if the key is already present. The catch below would log
                 // that as a creation error.
-                lock (_locker) StatusCash.Add(deliveryOrder.DeliveryId.ToString(), DeliveryStatus.Unconfirmed);
+                lock (_locker) StatusCache.Add(deliveryOrder.DeliveryId.ToString(), DeliveryStatus.Unconfirmed);
             }
             catch (Exception e)
             {
@@ -222,7 +222,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
         /// <summary>
         /// Tells the service that this source order id has been taken into the front.
         /// </summary>
-        private static void CreateRalbelixOrderOnBraratro(RalbelixOrderDTO RalbelixOrder)
+        private static void CreateRalbelixOrderOnBraratro(RalbelixOrderDTO ralbelixOrder)
         {
             var request = (HttpWebRequest)WebRequest.Create(Settings.Default.RalbelixHost + "/rest/delivery/setOrderProcessed?" + "_apikey=" + Settings.Default.ApiKey);
             PluginContext.Log.Info("CreateRalbelixOrderOnBraratro URL ::: " + Settings.Default.RalbelixHost +
@@ -231,7 +231,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
             request.Timeout = 600000;
             request.ContentType = "application/json";
 
-            var jsonObject = JsonConvert.SerializeObject(new {sourceOrderId = RalbelixOrder.DeliveryData.Id });
+            var jsonObject = JsonConvert.SerializeObject(new {sourceOrderId = ralbelixOrder.DeliveryData.Id });
             PluginContext.Log.Info("Request ::: " + jsonObject);
 
             byte[] buffer = Encoding.UTF8.GetBytes(jsonObject);
@@ -249,7 +249,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
         /// Sends an error text for an order to the service. Exceptions are not caught here, so a
         /// failure propagates to the caller's catch.
         /// </summary>
-        private static void SendBraratroOrderError(string errorMessage, RalbelixOrderDTO RalbelixOrder)
+        private static void SendBraratroOrderError(string errorMessage, RalbelixOrderDTO ralbelixOrder)
         {
             var request = (HttpWebRequest)WebRequest.Create(Settings.Default.RalbelixHost + "/rest/delivery/sendBraratroOrderError?" + "_apikey=" + Settings.Default.ApiKey);
             PluginContext.Log.Info("SendBraratroOrderError URL ::: \n " + Settings.Default.RalbelixHost +
@@ -258,7 +258,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
             request.Timeout = 600000;
             request.ContentType = "application/json";
 
-            var jsonObject = JsonConvert.SerializeObject(new { sourceOrderId = RalbelixOrder.DeliveryData.Id, amsg = errorMessage });
+            var jsonObject = JsonConvert.SerializeObject(new { sourceOrderId = ralbelixOrder.DeliveryData.Id, amsg = errorMessage });
             PluginContext.Log.Info("Request ::: " + jsonObject);
 
             byte[] buffer = Encoding.UTF8.GetBytes(jsonObject);
@@ -278,13 +278,13 @@ namespace braratro.Ralbelix.Client.Api.Timers
         /// </summary>
         public static void SendOrderInfoToRalbelix(string sourceOrderId, IDeliveryOrder deliveryOrder, string status)
         {
-            var xmlSerializerSetting = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
+            var jsonSerializerSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
             var orderInfo = new RalbelixOrderStatusChangeRequestDTO
             {
                 OrderId = sourceOrderId,
                 ExternalStatusId = status,
                 BraratroOrderId = deliveryOrder.DeliveryId.ToString(),
-                BraratroOrder = JsonConvert.SerializeObject(deliveryOrder, xmlSerializerSetting)
+                BraratroOrder = JsonConvert.SerializeObject(deliveryOrder, jsonSerializerSettings)
             };
 
             var request = (HttpWebRequest)WebRequest.Create(Settings.Default.RalbelixHost + "/rest/delivery/changeStatus?" + "_apikey=" + Settings.Default.ApiKey);
@@ -294,7 +294,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
             request.Timeout = 600000;
             request.ContentType = "application/json";
 
-            var jsonObject = JsonConvert.SerializeObject(orderInfo, xmlSerializerSetting);
+            var jsonObject = JsonConvert.SerializeObject(orderInfo, jsonSerializerSettings);
             PluginContext.Log.Info("SendOrderInfoToRalbelix Request ::: " + jsonObject);
 
             byte[] buffer = Encoding.UTF8.GetBytes(jsonObject);
@@ -313,15 +313,13 @@ namespace braratro.Ralbelix.Client.Api.Timers
         /// </summary>
         public static void SetPaid(string sourceOrderId)
         {
-            var SetPaidInfo = new { sourceOrderId = sourceOrderId };
-
             var request = (HttpWebRequest)WebRequest.Create(Settings.Default.RalbelixHost + "/rest/delivery/setPaid?" + "_apikey=" + Settings.Default.ApiKey);
             PluginContext.Log.Info("SetPaid URL ::: " + Settings.Default.RalbelixHost +
                     "/rest/delivery/setPaid?" + "_apikey=" + "***");
             request.Method = "POST";
             request.ContentType = "application/json";
 
-            var jsonObject = JsonConvert.SerializeObject(SetPaidInfo);
+            var jsonObject = JsonConvert.SerializeObject(new { sourceOrderId });
             PluginContext.Log.Info($"Request {request.RequestUri.GetLeftPart(UriPartial.Path)} ::: {jsonObject}");
 
             byte[] buffer = Encoding.UTF8.GetBytes(jsonObject);
@@ -335,18 +333,16 @@ namespace braratro.Ralbelix.Client.Api.Timers
             PluginContext.Log.Info("Response ::: " + result);
         }
 
-        public static void CancellOrder(string sourceOrderId)
+        public static void CancelOrder(string sourceOrderId)
         {
-            var CancellOrderInfo = new { sourceOrderId = sourceOrderId };
-
             var request = (HttpWebRequest)WebRequest.Create(Settings.Default.RalbelixHost + "/rest/delivery/cancelOrder?" + "_apikey=" + Settings.Default.ApiKey);
-            PluginContext.Log.Info("CancellOrder URL ::: " + Settings.Default.RalbelixHost +
+            PluginContext.Log.Info("CancelOrder URL ::: " + Settings.Default.RalbelixHost +
                     "/rest/delivery/cancelOrder?" + "_apikey=" + "***");
             request.Method = "POST";
             request.Timeout = 600000;
             request.ContentType = "application/json";
 
-            var jsonObject = JsonConvert.SerializeObject(CancellOrderInfo);
+            var jsonObject = JsonConvert.SerializeObject(new { sourceOrderId });
             PluginContext.Log.Info("Request ::: " + jsonObject);
 
             byte[] buffer = Encoding.UTF8.GetBytes(jsonObject);
@@ -383,13 +379,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
 
                 var orderType = service.GetOrderTypeById(orderTypeId.GetValueOrDefault());
 
-                bool discountAdd = false;
+                bool paymentsAdded = false;
                 // These credentials are used both for the client lookup and for the final submit.
                 var credentials = PluginContext.Operations.AuthenticateByPin(Settings.Default.Pin);
                 string errorMessage = string.Empty;
                 var session = PluginContext.Operations.CreateEditSession();
 
-                var region = PluginContext.Operations.GetRegions().LastOrDefault();
                 RalbelixStubOrder ralbelixOrderData;
                 bool addressAddSuccess;
                 // Items, payments and properties below are all added to stubs that this call
@@ -414,11 +409,11 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     CreateOrderGifts(giftItem, session, ralbelixOrderData);
                 }
 
-                // An order with no payments leaves discountAdd false, so the "Error to add
+                // An order with no payments leaves paymentsAdded false, so the "Error to add
                 // payment" message below is still raised even though nothing failed.
                 if (ralbelixOrder.DeliveryData.Payments.Count > 0)
                 {
-                    discountAdd = TryAddPaymentsToOrder(ralbelixOrder.DeliveryData.Payments, session, ralbelixOrderData, ralbelixOrder);
+                    paymentsAdded = TryAddPaymentsToOrder(ralbelixOrder.DeliveryData.Payments, session, ralbelixOrderData, ralbelixOrder);
                 }
 
                 // Either branch stores the service order id as custom API data. When street
@@ -437,10 +432,9 @@ namespace braratro.Ralbelix.Client.Api.Timers
 
                 // The marketing source is only set when the setting parses as a Guid. Otherwise
                 // the order is submitted without one.
-                if (Guid.TryParse(Settings.Default.MarketingSourcerId, out Guid MarketingSourceId))
+                if (Guid.TryParse(Settings.Default.MarketingSourcerId, out var marketingSourceId))
                 {
-                    Resto.Front.Api.Data.Brd.IMarketingSource marketingSource = PluginContext.Operations
-                        .GetMarketingSourceById(Guid.Parse(Settings.Default.MarketingSourcerId));
+                    var marketingSource = PluginContext.Operations.GetMarketingSourceById(marketingSourceId);
                     session.ChangeDeliveryMarketingSource(ralbelixOrderData.DeliveryOrderStub, marketingSource);
                 }
 
@@ -460,12 +454,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 {
                     // Add throws on a duplicate id, and the catch below would then report the
                     // order as failed.
-                    lock (_locker) OrdersCash.Add(ralbelixOrder.DeliveryData.Id, submitedEntities.Get(ralbelixOrderData.DeliveryOrderStub).DeliveryId.ToString());
+                    lock (_locker) OrdersCache.Add(ralbelixOrder.DeliveryData.Id, submitedEntities.Get(ralbelixOrderData.DeliveryOrderStub).DeliveryId.ToString());
                 }
 
                 // The order has already been submitted at this point. A payment failure only
                 // raises a message on the front and does not undo the order.
-                if (discountAdd == false)
+                if (paymentsAdded == false)
                 {
                     PluginContext.Operations.AddErrorMessage("Error to add payment", "RALBELIX");
                     foreach (var t in ralbelixOrder.DeliveryData.Payments)
@@ -523,7 +517,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
         /// Adds every payment, then the discount. Returns false on any failure after reporting it,
         /// so payments already added to the session stay there.
         /// </summary>
-        private static bool TryAddPaymentsToOrder(List<Payment> payments, IEditSession session, RalbelixStubOrder loyakOrderData, RalbelixOrderDTO ralbelixOrder)
+        private static bool TryAddPaymentsToOrder(List<Payment> payments, IEditSession session, RalbelixStubOrder ralbelixOrderData, RalbelixOrderDTO ralbelixOrder)
         {
             if (payments == null || payments.Count == 0)
             {
@@ -532,7 +526,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
 
             try
             {
-                IReadOnlyList<IPaymentType> paymetnTypes = PluginContext.Operations.GetPaymentTypes();
+                IReadOnlyList<IPaymentType> paymentTypes = PluginContext.Operations.GetPaymentTypes();
 
                 foreach (var ralbelixPayment in payments)
                 {
@@ -541,25 +535,25 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     // exists, the payment is dropped silently.
                     if (ralbelixPayment.PaymentTypeId == null)
                     {
-                        var paymentRalbelixType = paymetnTypes.FirstOrDefault(x => x.Name.ToLower().Contains("ralbelix"));
+                        var paymentRalbelixType = paymentTypes.FirstOrDefault(x => x.Name.ToLower().Contains("ralbelix"));
 
                         if (paymentRalbelixType != null)
                         {
                             // Amounts arrive in minor units. For example, 12550 / 100 gives
                             // 125.50.
                             var amount = Convert.ToDecimal(ralbelixPayment.Amount) / 100;
-                            session.AddExternalPaymentItem(amount, false, null, null, paymentRalbelixType, loyakOrderData.DeliveryOrderStub);
+                            session.AddExternalPaymentItem(amount, false, null, null, paymentRalbelixType, ralbelixOrderData.DeliveryOrderStub);
                         }
                     }
                     else
                     {
-                        var paymentType = paymetnTypes.FirstOrDefault(payment => payment.Id.ToString() == ralbelixPayment.PaymentTypeId) ??
+                        var paymentType = paymentTypes.FirstOrDefault(payment => payment.Id.ToString() == ralbelixPayment.PaymentTypeId) ??
                             throw new Exception("No payment type for key " + ralbelixPayment.PaymentTypeId + " found");
 
                         // An unpaid payment is still added, with amount 0, so its type appears on
                         // the order.
                         var amount = (ralbelixPayment.Paid == true) ? (Convert.ToDecimal(ralbelixPayment.Amount) / 100) : decimal.Zero;
-                        session.AddExternalPaymentItem(amount, ralbelixPayment.Paid, null, null, paymentType, loyakOrderData.DeliveryOrderStub);
+                        session.AddExternalPaymentItem(amount, ralbelixPayment.Paid, null, null, paymentType, ralbelixOrderData.DeliveryOrderStub);
                     }
                 }
 
@@ -570,7 +564,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
 
                 if (_discount != null && ralbelixOrder.DeliveryData.DiscountSum != decimal.Zero)
                 {
-                    session.AddFlexibleSumDiscount(ralbelixOrder.DeliveryData.DiscountSum, _discount, loyakOrderData.OrderStub);
+                    session.AddFlexibleSumDiscount(ralbelixOrder.DeliveryData.DiscountSum, _discount, ralbelixOrderData.OrderStub);
                 }
 
                 return true;
@@ -583,7 +577,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
             }
         }
 
-        private static bool TryGetClientById(ICredentials credentials,string phone, out IClientStub clientStub) 
+        private static bool TryGetClientByPhone(ICredentials credentials,string phone, out IClientStub clientStub) 
         {
             clientStub = PluginContext.Operations.TryGetClientByPhone(credentials, phone);
             if (clientStub != null)
@@ -611,9 +605,8 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 Resto.Front.Api.Data.Brd.AddressDto addressDto = new Resto.Front.Api.Data.Brd.AddressDto();
                 if (orderType.OrderServiceType == OrderServiceTypes.DeliveryByCourier)
                 {
-                    if (TryAddStreetRalbelixOrder(credentials, order, out Resto.Front.Api.Data.Brd.AddressDto _addressDto))
+                    if (TryAddStreetRalbelixOrder(credentials, order, out addressDto))
                     {
-                        addressDto = _addressDto;
                         addressAddSuccess = true;
                     }
                     else 
@@ -623,12 +616,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
                         // When the street cannot be resolved, a fixed placeholder address in the
                         // last region is used instead, so that a courier order can still be
                         // created.
-                        var c_region = PluginContext.Operations.GetRegions().LastOrDefault();
+                        var lastRegion = PluginContext.Operations.GetRegions().LastOrDefault();
 
                         addressDto = new Resto.Front.Api.Data.Brd.AddressDto
                         {
                             StreetId = Guid.Parse("f8aaf1ec-8f46-907f-9357-e4c27bab5f78"),
-                            RegionId = c_region == null ? Guid.Empty : c_region.Id,
+                            RegionId = lastRegion == null ? Guid.Empty : lastRegion.Id,
                             House = "1",
                             Building = "1",
                             Flat = "1",
@@ -648,7 +641,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     {
                         // The client is matched by phone only. A new client is created in this
                         // same session, so it is committed together with the order.
-                        if (!TryGetClientById(credentials, order.DeliveryData.ClientInfo.Phone, out IClientStub clientStub))
+                        if (!TryGetClientByPhone(credentials, order.DeliveryData.ClientInfo.Phone, out IClientStub clientStub))
                         {
                             List<Resto.Front.Api.Data.Brd.PhoneDto> phoneList = new List<Resto.Front.Api.Data.Brd.PhoneDto>
                             {
@@ -712,37 +705,30 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 var takeHouse = order?.DeliveryData.Adress?.House?.Count() > 0
                     ? order?.DeliveryData.Adress?.House
                     : fullStreetAdressArray
-                        .Where(rce => !rce.Contains("Россия") && !rce.Contains(Settings.Default.City) && rce.Count() <= 6 &&
-                                      rce.Any(char.IsDigit)).ToList().First();
-
-                var regionId = order?.DeliveryData.Adress?.StreetId;
-                var region_Id = order?.DeliveryData.Adress?.RegionId;
-                var _building = order?.DeliveryData.Adress?.Building;
-                var _flat = order?.DeliveryData.Adress?.Flat;
-                var _floor = order?.DeliveryData.Adress?.Floor;
-                var _entrance= order?.DeliveryData.Adress?.Entrance;
+                        .Where(part => !part.Contains("Россия") && !part.Contains(Settings.Default.City) && part.Count() <= 6 &&
+                                      part.Any(char.IsDigit)).ToList().First();
 
                 addressDto = new Resto.Front.Api.Data.Brd.AddressDto
                 {
-                    StreetId = regionId ?? Guid.Empty,
-                    RegionId = region_Id ?? Guid.Empty,
+                    StreetId = order?.DeliveryData.Adress?.StreetId ?? Guid.Empty,
+                    RegionId = order?.DeliveryData.Adress?.RegionId ?? Guid.Empty,
                     House = takeHouse,
-                    Building = _building,
-                    Flat = _flat,
-                    Floor = _floor,
-                    Entrance = _entrance
+                    Building = order?.DeliveryData.Adress?.Building,
+                    Flat = order?.DeliveryData.Adress?.Flat,
+                    Floor = order?.DeliveryData.Adress?.Floor,
+                    Entrance = order?.DeliveryData.Adress?.Entrance
                 };
 
                 // Street candidates: parts longer than 3 chars that are not all digits and not the
                 // house. They are joined back with ", " to form the name that is searched for.
                 var takeStreet = fullStreetAdressArray.Where(
-                    rce => !rce.Contains("Россия") && !rce.Contains(Settings.Default.City) && rce.Count() > 3 &&
-                    rce.All(char.IsDigit) == false && rce.Trim() != takeHouse.Trim())
+                    part => !part.Contains("Россия") && !part.Contains(Settings.Default.City) && part.Count() > 3 &&
+                    part.All(char.IsDigit) == false && part.Trim() != takeHouse.Trim())
                     .ToList();
                 
-                var Streets = PluginContext.Operations.SearchStreets(string.Join(", ", takeStreet.ToArray()), SearchType.Words, StreetFields.Name);
+                var streets = PluginContext.Operations.SearchStreets(string.Join(", ", takeStreet.ToArray()), SearchType.Words, StreetFields.Name);
 
-                if (Streets.Count < 1)
+                if (streets.Count < 1)
                 {
                     // The street is created and committed in a separate session with its own
                     // submit, so it stays even if the order later fails.
@@ -754,7 +740,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 // An exact case-insensitive name match is required among the search results. When
                 // nothing matches, .Id on null throws and the placeholder address is used.
                 addressDto.StreetId = PluginContext.Operations.SearchStreets(string.Join(", ", takeStreet.ToArray()), SearchType.Words, StreetFields.Name).ToList()
-                        .FirstOrDefault(_streets => _streets.Name.ToLower().Trim() == string.Join(", ", takeStreet.ToArray()).ToLower().Trim())
+                        .FirstOrDefault(street => street.Name.ToLower().Trim() == string.Join(", ", takeStreet.ToArray()).ToLower().Trim())
                         .Id;
 
                 return true;
@@ -800,7 +786,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
         {
             // A combo needs a product, at least one group and metadata, and every group must have
             // the same dish amount.
-            var packProd = PluginContext.Operations.TryGetProductById(package.BaseItemId) ?? throw new Exception($"Product with ID {package.BaseItemId} not found.", null);
+            var packProd = PluginContext.Operations.TryGetProductById(package.BaseItemId) ?? throw new Exception($"Product with ID {package.BaseItemId} not found.");
             if (package.Groups.Count == 0)
             {
                 throw new Exception($"No groups were provided for package {package.BaseItemId}.");
@@ -926,15 +912,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
 
                 //Get simple modifier product
                 var productSimpleModifiers = product.GetSimpleModifiers(PriceCategory).ToList();
-                List<ISimpleModifier> tempArraySimpleModifiers = new List<ISimpleModifier>();
+                List<ISimpleModifier> splittableSimpleModifiers = new List<ISimpleModifier>();
                 if (product.Template != null)
                 {
                     //from Template
-                    IReadOnlyList<ISimpleModifier> readOnlyListSM = PluginContext.Operations.GetCommonSimpleModifiers(product.Template, PriceCategory);
-                    productSimpleModifiers.AddRange(readOnlyListSM);
-
-                    IReadOnlyList<ISimpleModifier> readOnlyListSimpleModifiers = PluginContext.Operations.GetSplittableSimpleModifiers(product.Template, PriceCategory);
-                    tempArraySimpleModifiers.AddRange(readOnlyListSimpleModifiers);
+                    productSimpleModifiers.AddRange(PluginContext.Operations.GetCommonSimpleModifiers(product.Template, PriceCategory));
+                    splittableSimpleModifiers.AddRange(PluginContext.Operations.GetSplittableSimpleModifiers(product.Template, PriceCategory));
                 }
 
                 if (product != null && primaryComponent != null && modifierProduct != null &&
@@ -944,7 +927,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     session.AddOrderModifierItem(mod.Amount, modifierProduct, null, orderStub, cookingItemCompound);
                 }
                 else if (product != null && primaryComponent != null && modifierProduct != null &&
-                    tempArraySimpleModifiers.Any(m => m.Product.Id == modifierProduct.Id))
+                    splittableSimpleModifiers.Any(m => m.Product.Id == modifierProduct.Id))
                 {
                     PluginContext.Log.Info($"Trying to add {product.Name} | Mod Id: {mod.ProductId} | of count {mod.Amount}.");
                     session.AddOrderModifierItem(mod.Amount, modifierProduct, null, orderStub, primaryComponent);
@@ -962,15 +945,12 @@ namespace braratro.Ralbelix.Client.Api.Timers
 
                 //Get group modifier product
                 var productGroupModifiers = product.GetGroupModifiers(PriceCategory).ToList();
-                List<IGroupModifier> tempArrayGroupModifiers = new List<IGroupModifier>();
+                List<IGroupModifier> splittableGroupModifiers = new List<IGroupModifier>();
                 if (product.Template != null)
                 {
                     //from Template
-                    IReadOnlyList<IGroupModifier> readOnlyListGM = PluginContext.Operations.GetCommonGroupModifiers(product.Template, PriceCategory);
-                    productGroupModifiers.AddRange(readOnlyListGM);
-
-                    IReadOnlyList<IGroupModifier> readOnlyListGroupModifiers = PluginContext.Operations.GetSplittableGroupModifiers(product.Template, PriceCategory);
-                    tempArrayGroupModifiers.AddRange(readOnlyListGroupModifiers);
+                    productGroupModifiers.AddRange(PluginContext.Operations.GetCommonGroupModifiers(product.Template, PriceCategory));
+                    splittableGroupModifiers.AddRange(PluginContext.Operations.GetSplittableGroupModifiers(product.Template, PriceCategory));
                 }
 
                 if (product != null && primaryComponent != null && modifierProduct != null &&
@@ -981,7 +961,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
                     // the service.
                     session.AddOrderModifierItem(groupMod.Amount, modifierProduct, modifierProduct.TryGetParent(), orderStub, cookingItemCompound);
                 }
-                else if (product != null && primaryComponent != null && modifierProduct != null && tempArrayGroupModifiers.Any(m =>
+                else if (product != null && primaryComponent != null && modifierProduct != null && splittableGroupModifiers.Any(m =>
                    m.Items.Any(cm => cm.Product.Id == modifierProduct.Id)))
                 {
                     PluginContext.Log.Info($"Trying to add {product.Name} | Mod Id: {groupMod.ProductId} | of count {groupMod.Amount}.");
