@@ -71,7 +71,6 @@ namespace braratro.Ralbelix.Client.Api
 			}
 		}
 
-		[NotNull]
 		public void CollectData(
 			Guid orderId,
 			Guid paymentTypeId,
@@ -182,14 +181,14 @@ namespace braratro.Ralbelix.Client.Api
 					// smaller balance the order can only earn points.
 					if (findClientResult.Result.Response.Coins >= 1f)
 					{
-						var resultChoose2 = viewManager.ShowYesNoPopup(
+						var useCoins = viewManager.ShowYesNoPopup(
 							"Информация о клиенте",
 							$"Ф.И.О.: {findClientResult.Result.Response.Name}\n" +
 							$"Уровень ранга: {findClientResult.Result.Response.Level}\n" +
 							$"Кол-во баллов: {findClientResult.Result.Response.Coins}" +
 							$"\n\nИспользовать баллы?");
 
-						if (resultChoose2)
+						if (useCoins)
 						{
 							var repeatRequestCountCoins = true;
 							var maxWithdrawCoins = percentLimitPayment > findClientResult.Result.Response.Coins
@@ -217,7 +216,7 @@ namespace braratro.Ralbelix.Client.Api
 								// the round trip keeps the value.
 								if (float.Parse(coins) > maxWithdrawCoins)
 								{
-									var resultChoose3 = viewManager.ShowYesNoPopup(
+									var enterAgain = viewManager.ShowYesNoPopup(
 										"Ошибка",
 										$"Недостаточно баллов\n" +
 										$"{maxWithdrawCoins} - максимальное количество баллов для оплаты этого заказа.\n\n" +
@@ -225,7 +224,7 @@ namespace braratro.Ralbelix.Client.Api
 
 									// If the cashier refuses to re-enter after going over the
 									// limit, nothing is redeemed and the order only earns points.
-									if (!resultChoose3)
+									if (!enterAgain)
 									{
 										withdrawCoins = 0f;
 										isSavingCoins = true;
@@ -298,7 +297,6 @@ namespace braratro.Ralbelix.Client.Api
 			_qrReceived.Set();
 		}
 
-		[NotNull]
 		public void OnPaymentAdded(
 			IOrder order,
 			IPaymentItem paymentItem,
@@ -411,7 +409,7 @@ namespace braratro.Ralbelix.Client.Api
 					// less.
 					var accountBalance = modelRalbelixOrder.Coins - modelRalbelixOrder.WithdrawCoins;
 
-					AddInputs(ref input, clientMarketingResult, accountBalance, modelRalbelixOrder);
+					AddInputs(input, clientMarketingResult, accountBalance, modelRalbelixOrder);
 
 					var resultChoose = viewManager.ExShowChooserPopup("Акции и подарки", input);
 
@@ -450,15 +448,15 @@ namespace braratro.Ralbelix.Client.Api
 			var successAction = true;
 			// Only Discount rewards need a discount type on the terminal. It is looked up by
 			// ExternalId, which must parse as a Guid.
-			var isOnlyAction = !string.IsNullOrEmpty(resultChoose.RewardType) && resultChoose.RewardType.Equals(ExActionType.GetString(EActionType.Discount));
+			var isDiscount = !string.IsNullOrEmpty(resultChoose.RewardType) && resultChoose.RewardType.Equals(ExActionType.GetString(EActionType.Discount));
 
 			IDiscountType braratroDiscount = null;
-			if (isOnlyAction && Guid.TryParse(resultChoose.ExternalId, out var id))
+			if (isDiscount && Guid.TryParse(resultChoose.ExternalId, out var id))
 			{
 				braratroDiscount = operationService.TryGetDiscountTypeById(id);
 			}
 
-			if (isOnlyAction)
+			if (isDiscount)
 			{
 				if (braratroDiscount == null)
 				{
@@ -486,7 +484,7 @@ namespace braratro.Ralbelix.Client.Api
 				return operationService.GetOrderById(order.Id);
 			}
 
-			if (!isOnlyAction)
+			if (!isDiscount)
 			{
 				_cacheRalbelixActions.AddOrUpdate(order.Id, resultChoose);
 
@@ -514,7 +512,7 @@ namespace braratro.Ralbelix.Client.Api
 		/// Discount, Present and Coins; recurrents also take Qr; contests take only Discount and
 		/// Present.
 		/// </summary>
-		private void AddInputs(ref List<Tuple<string, ModelRalbelixActions>> input, ApiResult<DtoGetClientMarketing> clientMarketingResult, float accountBalance, ModelRalbelixOrders modelRalbelixOrders)
+		private void AddInputs(List<Tuple<string, ModelRalbelixActions>> input, ApiResult<DtoGetClientMarketing> clientMarketingResult, float accountBalance, ModelRalbelixOrders modelRalbelixOrders)
 		{
 			for (var i = 0; i < clientMarketingResult.Result.Response.Presents.Count; i++)
 			{
@@ -605,7 +603,6 @@ namespace braratro.Ralbelix.Client.Api
 			}
 		}
 
-		[NotNull]
 		public void EmergencyCancelPayment(
 			decimal sum,
 			Guid? orderId,
@@ -619,7 +616,6 @@ namespace braratro.Ralbelix.Client.Api
 		{
 		}
 
-		[NotNull]
 		public void ReturnPayment(
 			decimal sum,
 			Guid? orderId,
@@ -716,7 +712,6 @@ namespace braratro.Ralbelix.Client.Api
 		/// <summary>
 		/// Returning true leaves editing of the payment to the host unchanged.
 		/// </summary>
-		[NotNull]
 		public bool OnPreliminaryPaymentEditing(
 			IOrder order,
 			IPaymentItem paymentItem,
@@ -729,7 +724,6 @@ namespace braratro.Ralbelix.Client.Api
 			return true;
 		}
 
-		[NotNull]
 		public void EmergencyCancelPaymentSilently(
 			decimal sum,
 			Guid? orderId,
@@ -745,7 +739,7 @@ namespace braratro.Ralbelix.Client.Api
 		/// <summary>
 		/// Silent payment is never offered, so the PaySilently overloads are not reached.
 		/// </summary>
-		[NotNull, Pure]
+		[Pure]
 		public bool CanPaySilently(decimal sum, Guid? orderId, Guid paymentTypeId, IPaymentDataContext context)
 		{
 			return false;
@@ -888,7 +882,6 @@ namespace braratro.Ralbelix.Client.Api
 			}
 		}
 
-		[NotNull, CanBeNull]
 		public void Dispose()
 		{
 			if (_keyboardListener != null)
@@ -919,7 +912,6 @@ namespace braratro.Ralbelix.Client.Api
 		/// Completes the held withdrawal, then credits points for the order sum. Rollback ids are
 		/// stored so ReturnPayment can reverse both steps.
 		/// </summary>
-		[NotNull]
 		public void Pay(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
 		{
 			try
@@ -977,7 +969,7 @@ namespace braratro.Ralbelix.Client.Api
 				});
 
 				// Sum is set in OnPaymentAdded. If it is zero or less, nothing is credited.
-				if ((float) modelRalbelixOrders.Sum <= 0f)
+				if (modelRalbelixOrders.Sum <= decimal.Zero)
 				{
 					return;
 				}
@@ -999,12 +991,11 @@ namespace braratro.Ralbelix.Client.Api
 				var rollbackData = context.GetRollbackData<ModelRollbackData>();
 				// Keep the withdrawal id saved above and add the accrual id, so ReturnPayment can
 				// reverse both steps.
-				var modelRollbackUpgrade = new ModelRollbackData(rollbackData.PhoneNumber)
+				context.SetRollbackData(new ModelRollbackData(rollbackData.PhoneNumber)
 				{
 					AddCoinsTransactionId = addPointsReturnCoins.Result.Response.TransactionId,
 					WithdrawCoinsTransactionId = rollbackData.WithdrawCoinsTransactionId
-				};
-				context.SetRollbackData(modelRollbackUpgrade);
+				});
 			}
 			catch (PaymentActionFailedException ex)
 			{

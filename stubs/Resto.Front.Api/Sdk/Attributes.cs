@@ -24,9 +24,6 @@ namespace Resto.Front.Api.Attributes.JetBrains
     public sealed class NotNullAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.All)]
-    public sealed class CanBeNullAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.All)]
     public sealed class UsedImplicitlyAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.All)]
