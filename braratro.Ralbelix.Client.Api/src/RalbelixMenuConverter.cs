@@ -69,13 +69,13 @@ public class RalbelixMenuConverter
         try      
         {
             // Keeps only product types ordered before SERVICE in the enum.
-            var products = PluginContext.Operations.GetActiveProducts().Where(rce => rce.IsActive && rce.Type < ProductType.SERVICE)
+            var products = PluginContext.Operations.GetActiveProducts().Where(product => product.IsActive && product.Type < ProductType.SERVICE)
                 .ToList();
             
             PluginContext.Log.Info($"Products count: {products.Count}");
             
             var items = new List<RalbelixMenuItemModel>();
-            var braratroProducts = products.Where(rce => PluginContext.Operations.GetIncludedInMenuSectionsByProduct(rce).Count > 0);
+            var braratroProducts = products.Where(product => PluginContext.Operations.GetIncludedInMenuSectionsByProduct(product).Count > 0);
 
             foreach(var braratroProduct in braratroProducts)
             { 
@@ -85,7 +85,7 @@ public class RalbelixMenuConverter
                     continue;
 
                 // Prepared products are never exported as menu items.
-                if (braratroProduct.Type.ToString() == ProductType.PREPARED.ToString())
+                if (braratroProduct.Type == ProductType.PREPARED)
                 {
                     continue;
                 }

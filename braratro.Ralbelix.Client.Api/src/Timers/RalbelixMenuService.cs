@@ -43,7 +43,6 @@ namespace braratro.Ralbelix.Client.Api.Timers
             }
         }
 
-        static TimerCallback _callBack { get; set; }
         static Timer _timer { get; set; }
 
         /// <summary>
@@ -61,7 +60,7 @@ namespace braratro.Ralbelix.Client.Api.Timers
         {
             // Only products that are active and whose type orders before Weighed are counted; the
             // count serves only as a gate, as the menu itself comes from the converter.
-            var products = PluginContext.Operations.GetActiveProducts().Where(rce => rce.IsActive && rce.Type < ProductType.Weighed).ToList();
+            var products = PluginContext.Operations.GetActiveProducts().Where(product => product.IsActive && product.Type < ProductType.Weighed).ToList();
             // Nothing is uploaded at all, not even categories, when no qualifying product exists.
             if (products.Count == 0) return;
 
@@ -143,8 +142,8 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 }
                 //Return the response
                 using var response = httpWebRequest.GetResponse();
-                String s = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                PluginContext.Log.Info("Response PutCategories ::: " + s);
+                string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                PluginContext.Log.Info("Response PutCategories ::: " + result);
             }
             catch (Exception e)
             {
@@ -177,8 +176,8 @@ namespace braratro.Ralbelix.Client.Api.Timers
                 }
                 //Return the response
                 using var response = httpWebRequest.GetResponse();
-                string s = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                PluginContext.Log.Info("PutItems reponse: " + s);
+                string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                PluginContext.Log.Info("PutItems reponse: " + result);
             }
             catch (Exception e)
             {
@@ -202,11 +201,9 @@ namespace braratro.Ralbelix.Client.Api.Timers
             var itemsWithoutImages = new List<RalbelixMenuItemModel>();
             foreach (var item in items)
             {
-                // This is a reference to the same object, not a copy, so clearing the image here
-                // also clears it on the caller's item.
-                var itemWithoutImage = item;
-                itemWithoutImage.Base64images = null;
-                itemsWithoutImages.Add(itemWithoutImage);
+                // The image is cleared on the caller's item itself, not on a copy.
+                item.Base64images = null;
+                itemsWithoutImages.Add(item);
             }
 
             var itemsWithoutImagesJson = JsonConvert.SerializeObject(itemsWithoutImages);

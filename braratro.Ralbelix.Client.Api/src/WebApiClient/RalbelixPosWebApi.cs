@@ -1084,9 +1084,9 @@ namespace braratro.Ralbelix.Client.Api.WebApiClient
 		/// POST requests send body as the request content and still pass parameters, which is how
 		/// _apikey reaches the write endpoints.
 		/// </summary>
-		private ApiResult<T> PostInnerProcessorHttpRequest<T, T1>(string apiName, Dictionary<string, string> parameters, Dictionary<string, string> headers, T1 body) where T : class
+		private ApiResult<T> PostInnerProcessorHttpRequest<T, TBody>(string apiName, Dictionary<string, string> parameters, Dictionary<string, string> headers, TBody body) where T : class
 		{
-			return InnerProcessorHttpRequest<T, T1>("POST", apiName, parameters, headers, body);
+			return InnerProcessorHttpRequest<T, TBody>("POST", apiName, parameters, headers, body);
 		}
 
 		/// <summary>
@@ -1094,7 +1094,7 @@ namespace braratro.Ralbelix.Client.Api.WebApiClient
 		/// into an HTTP failure, a service error, or a typed result. Exceptions never leave this
 		/// method; they all become a failed ApiResult.
 		/// </summary>
-		private ApiResult<T> InnerProcessorHttpRequest<T, T1>(string method, string apiName, Dictionary<string, string> parameters, Dictionary<string, string> headers, T1 body) where T : class
+		private ApiResult<T> InnerProcessorHttpRequest<T, TBody>(string method, string apiName, Dictionary<string, string> parameters, Dictionary<string, string> headers, TBody body) where T : class
 		{
 			try
 			{
@@ -1127,9 +1127,9 @@ namespace braratro.Ralbelix.Client.Api.WebApiClient
 				}
 				// Disposing the reader also closes the response stream. The whole body is read
 				// into memory, both for logging and for the two parses.
-				using (var readSteam = new StreamReader(receiveStream))
+				using (var reader = new StreamReader(receiveStream))
 				{
-					var data = readSteam.ReadToEnd();
+					var data = reader.ReadToEnd();
 
 					// The full reply body is written to the plugin log on every successful status.
 					PluginContext.Log.Info("Response: " + data);
@@ -1162,10 +1162,10 @@ namespace braratro.Ralbelix.Client.Api.WebApiClient
 					// general catch below turns it into BadRequest with "Unknown error.", so the
 					// caller cannot tell a malformed reply from a local failure. A body that is
 					// the JSON literal null yields success with a null payload.
-					var profileData = JsonConvert.DeserializeObject<T>(data);
+					var payload = JsonConvert.DeserializeObject<T>(data);
 
 					PluginContext.Log.Info("-----END RESPONSE-----");
-					return new ApiResult<T>(true, response.StatusCode, profileData);
+					return new ApiResult<T>(true, response.StatusCode, payload);
 				}
 			}
 			//Здесь обработка только для таймаут-эксепшона

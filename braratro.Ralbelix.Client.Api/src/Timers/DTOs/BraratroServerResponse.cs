@@ -33,7 +33,7 @@ namespace braratro.Ralbelix.Client.Api.Timers.DTOs
         public string Parent { get; set; }
 
         [JsonProperty("modifiers")]
-        public List<Modifiere> Modifiers { get; set; }
+        public List<ProductModifier> Modifiers { get; set; }
 
         [JsonProperty("taxCategory")]
         public object TaxCategory { get; set; }

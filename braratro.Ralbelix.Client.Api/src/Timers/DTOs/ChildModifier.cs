@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 namespace braratro.Ralbelix.Client.Api.Timers.DTOs
 {
     /// <summary>
-    /// Nested modifier inside a Modifiere; its own children are untyped, so deeper levels stay raw
+    /// Nested modifier inside a ProductModifier; its own children are untyped, so deeper levels stay raw
     /// JSON.
     /// </summary>
     public class ChildModifier

@@ -42,11 +42,11 @@ namespace braratro.Ralbelix.Client.Api.Timers.DTOs
         public bool IsAdult { get; set; }
 
         [System.Text.Json.Serialization.JsonPropertyName("sectionId")]
-        [Newtonsoft.Json.JsonPropertyAttribute("sectionId")]
+        [JsonProperty("sectionId")]
         public string SectionId { get; set; }
 
         [System.Text.Json.Serialization.JsonPropertyName("id")]
-        [Newtonsoft.Json.JsonPropertyAttribute("id")]
+        [JsonProperty("id")]
         public string Id { get; set; }
     }
 }

@@ -94,7 +94,7 @@ namespace braratro.Ralbelix.Client.Api.Timers.DTOs
         [JsonProperty("constructedCategories")]
         public string[] ConstructedCategories { get; set; }
         /// <summary>
-        /// Item-level modifier groups, distinct from the back-office Modifiere type.
+        /// Item-level modifier groups, distinct from the back-office ProductModifier type.
         /// </summary>
         [System.Text.Json.Serialization.JsonPropertyName("modifiers")]
         [JsonProperty("modifiers")]

@@ -8,7 +8,7 @@ namespace braratro.Ralbelix.Client.Api.Timers.DTOs
     /// Modifier entry on a back-office product; ChildModifiers is typed as ChildModifier, giving
     /// two typed levels of nesting.
     /// </summary>
-    public class Modifiere
+    public class ProductModifier
     {
         [JsonProperty("modifier")]
         public string Modifier { get; set; }
