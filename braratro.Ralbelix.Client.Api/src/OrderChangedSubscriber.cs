@@ -112,9 +112,9 @@ namespace braratro.Ralbelix.Client.Api
                 var findClientResponse = _ralbelixPosWebApi.FindClient(addCoinsData.Value.PhoneNumber, Settings.Default.Pin);
                 // The charge is sent only when the client lookup succeeds; a failed lookup counts
                 // as a failed attempt.
-                var chargeResponse = findClientResponse.Status && _ralbelixPosWebApi.Charge((float)addCoinsData.Value.Sum, addCoinsData.Value.PhoneNumber, Settings.Default.Pin).Status;
+                var charged = findClientResponse.Status && _ralbelixPosWebApi.Charge((float)addCoinsData.Value.Sum, addCoinsData.Value.PhoneNumber, Settings.Default.Pin).Status;
 
-                if (chargeResponse == true)
+                if (charged == true)
                 {
                     _cacheRalbelixAddCoinsOffline.Delete(addCoinsData.Key);
 

@@ -411,11 +411,11 @@ namespace braratro.Ralbelix.Client.Api
 
 					AddInputs(input, clientMarketingResult, accountBalance, modelRalbelixOrder);
 
-					var resultChoose = viewManager.ExShowChooserPopup("Акции и подарки", input);
+					var chosenAction = viewManager.ExShowChooserPopup("Акции и подарки", input);
 
-					if (resultChoose != null)
+					if (chosenAction != null)
 					{
-						order = CheckResultChoose(operationService, viewManager, order, resultChoose);
+						order = ApplyChosenAction(operationService, viewManager, order, chosenAction);
 					}
 				}
 
@@ -443,15 +443,15 @@ namespace braratro.Ralbelix.Client.Api
 		/// Remembers the chosen promotion for the order. For a Discount reward it also applies the
 		/// matching discount type from the terminal.
 		/// </summary>
-		private IOrder CheckResultChoose(IOperationService operationService, IViewManager viewManager, IOrder order, ModelRalbelixActions resultChoose)
+		private IOrder ApplyChosenAction(IOperationService operationService, IViewManager viewManager, IOrder order, ModelRalbelixActions chosenAction)
 		{
 			var successAction = true;
 			// Only Discount rewards need a discount type on the terminal. It is looked up by
 			// ExternalId, which must parse as a Guid.
-			var isDiscount = !string.IsNullOrEmpty(resultChoose.RewardType) && resultChoose.RewardType.Equals(ExActionType.GetString(EActionType.Discount));
+			var isDiscount = !string.IsNullOrEmpty(chosenAction.RewardType) && chosenAction.RewardType.Equals(ExActionType.GetString(EActionType.Discount));
 
 			IDiscountType braratroDiscount = null;
-			if (isDiscount && Guid.TryParse(resultChoose.ExternalId, out var id))
+			if (isDiscount && Guid.TryParse(chosenAction.ExternalId, out var id))
 			{
 				braratroDiscount = operationService.TryGetDiscountTypeById(id);
 			}
@@ -460,18 +460,18 @@ namespace braratro.Ralbelix.Client.Api
 			{
 				if (braratroDiscount == null)
 				{
-					PluginContext.Log.Info($"Акция {resultChoose.Name} не найдена в системе braratro.");
+					PluginContext.Log.Info($"Акция {chosenAction.Name} не найдена в системе braratro.");
 					viewManager.ShowOkPopup(
 						"Ошибка",
-						$"Акция {resultChoose.Name} не найдена в системе braratro. Вы должны завести акцию в систему braratro и привязать её в системе Ralbelix.");
+						$"Акция {chosenAction.Name} не найдена в системе braratro. Вы должны завести акцию в систему braratro и привязать её в системе Ralbelix.");
 					successAction = false;
 				}
 				else if (!braratroDiscount.IsActive)
 				{
-					PluginContext.Log.Info($"Акция {resultChoose.Name} не активирована в системе braratro.");
+					PluginContext.Log.Info($"Акция {chosenAction.Name} не активирована в системе braratro.");
 					viewManager.ShowOkPopup(
 						"Ошибка",
-						$"Акция {resultChoose.Name} не активирована в системе braratro. Что бы акция заработала нужно её активировать в системе braratro.");
+						$"Акция {chosenAction.Name} не активирована в системе braratro. Что бы акция заработала нужно её активировать в системе braratro.");
 					successAction = false;
 				}
 			}
@@ -486,7 +486,7 @@ namespace braratro.Ralbelix.Client.Api
 
 			if (!isDiscount)
 			{
-				_cacheRalbelixActions.AddOrUpdate(order.Id, resultChoose);
+				_cacheRalbelixActions.AddOrUpdate(order.Id, chosenAction);
 
 				return operationService.GetOrderById(order.Id);
 			}
@@ -503,7 +503,7 @@ namespace braratro.Ralbelix.Client.Api
 				order = operationService.GetOrderById(order.Id);
 			}
 
-			_cacheRalbelixActions.AddOrUpdate(order.Id, resultChoose);
+			_cacheRalbelixActions.AddOrUpdate(order.Id, chosenAction);
 			return order;
 		}
 
